@@ -82,7 +82,6 @@ public partial class GameBootstrap : MonoBehaviour
         SetOverheadBar(true);
 
         cam.cullingMask = worldMask;
-        BuildInfoUI(invPanel.transform);
     }
 
     // -- Interaktions-Knopf (unten mittig) -------------------------------

@@ -69,7 +69,7 @@ public partial class GameBootstrap : MonoBehaviour
         Place(rt, anchor, size, pos);
         return rt;
     }
-    Image AddImage(Transform parent, string name, Sprite sprite, Color color, Vector2 size, Vector2 pos)
+    Image AddImage(Transform parent, string name, Sprite sprite, Color color, Vector2 size, Vector2 pos = default)
     {
         RectTransform rt = MakeRect(name, parent, new Vector2(0.5f, 0.5f), size, pos);
         Image img = rt.gameObject.AddComponent<Image>();
@@ -86,7 +86,7 @@ public partial class GameBootstrap : MonoBehaviour
         rt.sizeDelta = size;
         rt.anchoredPosition = pos;
     }
-    void Stretch(RectTransform rt, float margin)
+    void Stretch(RectTransform rt, float margin = 0f)
     {
         rt.anchorMin = Vector2.zero;
         rt.anchorMax = Vector2.one;
@@ -94,7 +94,7 @@ public partial class GameBootstrap : MonoBehaviour
         // Both offsets inset the rect by margin from all four edges of its parent.
         rt.offsetMax = new Vector2(-margin, -margin);
     }
-    Text MakeText(Transform parent, string s, int size, Color c, TextAnchor anchor)
+    Text MakeText(Transform parent, string s, int size, Color c, TextAnchor anchor = TextAnchor.MiddleCenter)
     {
         GameObject go = new GameObject("Text", typeof(RectTransform));
         go.transform.SetParent(parent, false);
@@ -259,9 +259,10 @@ public partial class GameBootstrap : MonoBehaviour
         // Only protocol version 3 is accepted; any other value is turned away with a request to
         // update the client.
         if (version != 3) return "Alte Spielversion – bitte neu herunterladen";
-        // Local mode is honoured only for the host's own client; a remote client asking for it is
-        // downgraded to a normal login, so it still has to match an existing account and password.
-        if (mode == AccountStore.LoginMode.Local && clientId != NetworkManager.ServerClientId)
+        // Auto mode (log in, or create a new account) is honoured only for the host's own client; a
+        // remote client asking for it is downgraded to a normal login, so it still has to match an
+        // existing account and password.
+        if (mode == AccountStore.LoginMode.Auto && clientId != NetworkManager.ServerClientId)
             mode = AccountStore.LoginMode.Login;
         if (!AccountStore.ValidName(name)) return "Name ungültig: 3–16 Zeichen, nur Buchstaben, Zahlen, _ und -";
         string key = AccountStore.Key(name);
@@ -273,11 +274,11 @@ public partial class GameBootstrap : MonoBehaviour
             if (AccountStore.Key(p.name) == key) return "Dieser Spieler ist schon online";
         PlayerSave save = AccountStore.Load(name, out bool damaged);
         // A damaged account file rejects the login instead of being treated as missing, otherwise
-        // Local mode would create a fresh account and overwrite the stored one.
+        // Auto mode would create a fresh account and overwrite the stored one.
         if (damaged) return "Konto-Datei beschädigt – bitte beim Admin melden";
         if (save == null && mode == AccountStore.LoginMode.Login) return "Kein Konto mit diesem Namen – erst „Konto erstellen“";
         if (save != null && mode == AccountStore.LoginMode.Register) return "Der Name ist schon vergeben";
-        // Reaching here with no save means mode is Register or Local; the new account is written
+        // Reaching here with no save means mode is Register or Auto; the new account is written
         // to disk at once, before the player object exists.
         if (save == null)
         {

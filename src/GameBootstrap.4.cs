@@ -227,6 +227,113 @@ public partial class GameBootstrap : MonoBehaviour
         LocalNet.ChestTakeRpc(openChest.id, -1);
     }
 
+    // Meldet jede Kiste pro Bild; "nicht nah" löscht nur die eigene Kiste.
+    public void ChestProximity(DeathChest chest, bool near)
+    {
+        if (near) nearChest = chest;
+        else if (nearChest == chest) nearChest = null;
+    }
+
+    private RectTransform MakePill(Transform parent, string name, string label, Vector2 anchor, Vector2 size, Vector2 pos, UnityEngine.Events.UnityAction onClick)
+    {
+        RectTransform bt = MakeRect(name, parent, anchor, size, pos);
+        Image bi = bt.gameObject.AddComponent<Image>();
+        bi.sprite = MakeGlassRect(96, 26, 0.5f, 0.5f); bi.type = Image.Type.Sliced;
+        bi.color = new Color(0.4f, 0.55f, 0.85f);
+        Button b = bt.gameObject.AddComponent<Button>();
+        b.targetGraphic = bi;
+        ColorBlock cb = b.colors;
+        cb.highlightedColor = Color.white; cb.pressedColor = new Color(0.7f, 0.7f, 0.7f);
+        cb.fadeDuration = 0.08f;
+        b.colors = cb;
+        b.onClick.AddListener(onClick);
+        Stretch(MakeText(bt, label, 44, Color.white).rectTransform);
+        return bt;
+    }
+
+    // ------- Tod -------
+
+    private void BuildDeathUI()
+    {
+        deathRoot = new GameObject("Death", typeof(RectTransform), typeof(Image), typeof(CanvasGroup));
+        RectTransform root = deathRoot.GetComponent<RectTransform>();
+        root.SetParent(hudPanel.transform.parent, false);
+        Stretch(root);
+        deathRoot.GetComponent<Image>().color = new Color(0.2f, 0f, 0f, 0.75f);
+        deathGroup = deathRoot.GetComponent<CanvasGroup>();
+        Text head = MakeText(root, "DU BIST GESTORBEN", 84, new Color(1f, 0.4f, 0.35f));
+        Place(head.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(1000f, 140f), new Vector2(0f, 260f));
+        AddShadow(head);
+        deathInfo = MakeText(root, "Nach der Wiederbelebung beginnst du wieder auf Stufe 1.\nRucksack und Ausrüstung liegen in einer Kiste dort, wo du gefallen bist.", 40, Color.white);
+        Place(deathInfo.rectTransform, new Vector2(0.5f, 0.5f), new Vector2(960f, 220f), new Vector2(0f, 60f));
+        MakeMenuButton(root, "WIEDERBELEBEN", new Vector2(0f, -200f), new Vector2(700f, 130f),
+            new Color(0.25f, 0.62f, 0.36f), delegate { if (LocalNet != null) LocalNet.RequestRespawnRpc(); });
+        // Wer schon tot geladen wurde, sieht den Bildschirm sofort.
+        deathRoot.SetActive(isDead);
+    }
+
+    private void SetDead(bool dead)
+    {
+        isDead = dead;
+        if (deathRoot == null) return;
+        deathRoot.SetActive(dead);
+        if (!dead) return;
+        joystick.ResetStick();
+        CloseLoot();
+        deathRoot.transform.SetAsLastSibling();
+        StartCoroutine(DeathFade());
+    }
+
+    private IEnumerator DeathFade()
+    {
+        for (float t = 0f; t < 1f; t += Time.deltaTime / 0.6f) { deathGroup.alpha = t; yield return null; }
+        deathGroup.alpha = 1f;
+    }
+
+    // ------- Kampf -------
+
+    // Schlägt den nächsten Mob in Reichweite; Reichweite und Tempo prüft der Server selbst.
+    private void AutoAttack()
+    {
+        if (isDead || inside || LocalNet == null || Time.time - lastAttack < AttackCooldown) return;
+        Vector2 feet = PlayerFeet;
+        Mob target = null;
+        float best = AttackRange;
+        foreach (Mob m in mobs)
+        {
+            if (m == null || !m.Ready) continue;
+            float d = Vector2.Distance(feet, m.transform.position);
+            if (d <= best) { best = d; target = m; }
+        }
+        if (target == null) return;
+        lastAttack = Time.time;
+        target.RequestAttackRpc();
+    }
+
+    public void ShowHurt(float dmg)
+    {
+        if (player == null) return;
+        FloatText.Spawn(player.position + Vector3.up * PlayerScale, "-" + Mathf.RoundToInt(dmg), new Color(1f, 0.35f, 0.3f), 1.2f);
+    }
+
+    public void OnMobKilled(Mob mob, int xp)
+    {
+        FloatText.Spawn(mob.transform.position + Vector3.up * 1.2f, "+" + xp + " XP", new Color(0.55f, 0.8f, 1f), 1.2f);
+    }
+
+    private void BuildAdminMobs()
+    {
+        AdminSection("MONSTER");
+        Text passiveLabel = null;
+        // Wie "Ziel: Rucksack": der Knopf benennt sich selbst nach dem Zustand.
+        passiveLabel = AdminButton("Monster: angriffslustig", delegate
+        {
+            MobsPassive = !MobsPassive;
+            passiveLabel.text = MobsPassive ? "Monster: friedlich" : "Monster: angriffslustig";
+            AdminLog(MobsPassive ? "Monster greifen niemanden an" : "Monster greifen wieder an");
+        });
+    }
+
     private void BuildAdminDeath()
     {
         AdminSection("TOD");
@@ -584,6 +691,8 @@ public partial class GameBootstrap : MonoBehaviour
 
     public void ApplyServerStats(float hp, float maxHp, int level, int xp)
     {
+        // Der Todesbildschirm folgt dem Leben, das der Server meldet.
+        if ((hp <= 0f) != isDead) SetDead(hp <= 0f);
         health = hp;
         maxHealth = maxHp;
         // The shown health is only capped to the new maximum, never raised here.

@@ -36,6 +36,13 @@ public partial class GameBootstrap : MonoBehaviour
     public byte LocalPlayerAnim => (byte)(facing | (playerBody.linearVelocity.sqrMagnitude > 0.01f ? 4 : 0) | (inside ? 8 : 0));
     public string LocalPlayerName => playerName;
     public int LocalPlayerLevel => playerLevel;
+    /// <summary>Die Füße des Spielers, wie UpdateInteraction sie berechnet.</summary>
+    public Vector2 PlayerFeet => (Vector2)player.position - new Vector2(0f, FeetOffset);
+    public bool PlayerAlive => !isDead;
+    public Transform PlayerTransform => player;
+    public Sprite SquareSprite => squareSprite;
+    /// <summary>Friedlich: solange true, greifen die Monster niemanden an (Admin-Panel).</summary>
+    public bool MobsPassive { get; private set; }
 
     // ---------- Level & Schaden ----------
 
@@ -352,6 +359,8 @@ public partial class GameBootstrap : MonoBehaviour
                        () => SubmitLogin(false, false));
         MakeMenuLink(loginPage.transform, "Noch kein Konto?  <b>Konto erstellen</b>",
                      new Vector2(0, -350), () => ShowMenuPage(true));
+        MakeMenuLink(loginPage.transform, "Ohne Server?  <b>Als Host spielen</b>",
+                     new Vector2(0, -435), () => SubmitLogin(false, true));
 
         loginName.text = savedName;
         if (remember && savedName.Length > 0 && PlayerPrefs.HasKey(PrefHash))
@@ -453,7 +462,7 @@ public partial class GameBootstrap : MonoBehaviour
         // The toggle of the page that was submitted decides whether credentials are saved.
         pendingRemember = (register ? regRemember : loginRemember).isOn;
 
-        AccountStore.LoginMode mode = host ? AccountStore.LoginMode.Host
+        AccountStore.LoginMode mode = host ? AccountStore.LoginMode.Auto
             : (register ? AccountStore.LoginMode.Register : AccountStore.LoginMode.Login);
         loginPayload = AccountStore.MakePayload(mode, name, hash);
 
@@ -487,6 +496,9 @@ public partial class GameBootstrap : MonoBehaviour
         BuildWorld();
         // The menu's parent is the canvas, so the HUD lands on the same canvas.
         BuildHud(menuPanel.transform.parent);
+        StartCoroutine(ZoneLoop());
+        StartCoroutine(ChestButtonGuard());
+        StartCoroutine(PlayerSortGuard());
     }
 
     void MenuStatus(string s) { if (menuStatus != null) menuStatus.text = s; }

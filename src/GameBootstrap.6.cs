@@ -295,7 +295,7 @@ public partial class GameBootstrap : MonoBehaviour
     private void StartUpdate()
     {
         if (updating) return;
-        StartCoroutine(UpdateWindows());
+        StartCoroutine(Application.platform == RuntimePlatform.Android ? UpdateAndroid() : UpdateWindows());
     }
 
     private IEnumerator UpdateWindows()

@@ -159,6 +159,111 @@ public partial class GameBootstrap : MonoBehaviour
         return d;
     }
     readonly System.Collections.Generic.HashSet<string> warnedMobs = new System.Collections.Generic.HashSet<string>();
+    // ---------- Welt und Stadt ----------
+
+    /// <summary>
+    /// Lädt Assets/Resources/world.json nach 'world' und ordnet die Objekte den Chunks zu
+    /// (chunkObjs, Nummer wie ChunkIndexAt). Fehlt die Datei, bleibt 'world' leer und es wird
+    /// nichts gebaut.
+    /// </summary>
+    bool LoadWorld()
+    {
+        TextAsset ta = Resources.Load<TextAsset>("world");
+        if (ta == null) { Debug.LogError("world.json fehlt in Assets/Resources!"); return false; }
+        world = JsonUtility.FromJson<WorldData>(ta.text);
+        chunkObjs = new List<int>[world.chunks * world.chunks];
+        for (int c = 0; c < chunkObjs.Length; c++) chunkObjs[c] = new List<int>();
+        // Objekte außerhalb des Chunk-Rasters bekommen keinen Chunk und damit keine Server-Physik.
+        for (int i = 0; i < world.objS.Count; i++)
+        {
+            int idx = ChunkIndexAt(new Vector2(world.objX[i], world.objY[i]));
+            if (idx >= 0) chunkObjs[idx].Add(i);
+        }
+        Debug.Log("Welt: " + world.objS.Count + " Objekte, " + world.rings.Count + " Ringe geladen");
+        return true;
+    }
+
+    /// <summary>
+    /// Menü-Spiel (Host oder Client): die Stadt aus world.json mit Sprites, Kollidern und Schildern,
+    /// dann steht der Spieler am Startpunkt. Läuft hier auch der Server (Host), startet die
+    /// Server-Welt mit, damit um den Host herum Monster erscheinen.
+    /// </summary>
+    void BuildCity()
+    {
+        if (!LoadWorld()) return;
+        // Die Sprites heißen wie ihre Definition: daran erkennen FindHouses und MapObjects
+        // "house", "tree", "bush" und "rock".
+        wSprites = new Sprite[world.sprites.Count];
+        Texture2D tex = Resources.Load<Texture2D>("city");
+        if (tex == null) Debug.LogError("Stadt: Das Bild 'city' fehlt in Assets/Resources!");
+        else
+        {
+            tex.filterMode = FilterMode.Point;
+            for (int s = 0; s < wSprites.Length; s++)
+            {
+                CitySpriteDef d = world.sprites[s];
+                // Wie bei der Bar zählt y im Bild von oben. Der Drehpunkt liegt unten in der Mitte,
+                // so ist (objX, objY) der Fußpunkt des Objekts, beim Haus die Tür.
+                wSprites[s] = Sprite.Create(tex, new Rect(d.x, tex.height - d.y - d.h, d.w, d.h), new Vector2(0.5f, 0f), world.ppu);
+                wSprites[s].name = d.name;
+            }
+        }
+        wSpecial.Clear();
+        foreach (WorldSpecial sp in world.special) wSpecial[sp.i] = sp;
+
+        cityRoot = new GameObject("City");
+        for (int i = 0; i < world.objS.Count; i++)
+        {
+            CitySpriteDef d = world.sprites[world.objS[i]];
+            var go = new GameObject(d.name);
+            go.transform.SetParent(cityRoot.transform, false);
+            go.transform.position = new Vector3(world.objX[i], world.objY[i], 0f);
+            var sr = go.AddComponent<SpriteRenderer>();
+            sr.sprite = wSprites[world.objS[i]];
+            // Tiefe nach dem Fußpunkt, wie beim Spieler draußen.
+            sr.sortingOrder = WorldSort.SortOrderFor(world.objY[i]);
+            // Kollider in Einheiten: Mitte relativ zum Fußpunkt, dazu Breite und Höhe.
+            foreach (CityColDef c in d.cols)
+            {
+                var box = go.AddComponent<BoxCollider2D>();
+                box.offset = new Vector2(c.x, c.y);
+                box.size = new Vector2(c.w, c.h);
+            }
+            if (!wSpecial.TryGetValue(i, out WorldSpecial special)) continue;
+            // Das Haus mit bar = true ist das, dessen Tür in die Bar führt.
+            if (special.bar) { barSpriteIndex = world.objS[i]; barHouseSprite = sr.sprite; }
+            // Schild knapp über dem Objekt, über allem anderen gezeichnet.
+            var tm = new GameObject("Label").AddComponent<TextMesh>();
+            tm.transform.SetParent(go.transform, false);
+            tm.transform.localPosition = new Vector3(0f, d.h / world.ppu + 0.2f, 0f);
+            tm.text = special.label;
+            tm.font = font;
+            tm.fontSize = 64;
+            tm.characterSize = 0.05f;
+            tm.anchor = TextAnchor.LowerCenter;
+            tm.alignment = TextAlignment.Center;
+            tm.color = new Color(1f, 0.93f, 0.7f);
+            MeshRenderer mr = tm.GetComponent<MeshRenderer>();
+            mr.sharedMaterial = font.material;
+            mr.sortingOrder = 32000;
+        }
+        if (barHouseSprite == null) Debug.LogWarning("Stadt: Kein Haus mit bar = true in world.json, die Bar ist nicht zu betreten.");
+
+        // Die vom Server gemeldete Stelle des Kontos geht vor, sonst der Startpunkt der Welt.
+        Teleport(pendingSpawn ?? new Vector2(world.spawnX, world.spawnY));
+        pendingSpawn = null;
+        if (IsServerRunning) StartCoroutine(ServerWorldLoop());
+    }
+
+    /// <summary>
+    /// Dedicated-Server: dieselben Weltdaten ohne Sprites, dann die Server-Welt.
+    /// </summary>
+    void BuildServerWorld()
+    {
+        if (!LoadWorld()) return;
+        StartCoroutine(ServerWorldLoop());
+    }
+
     // ---------- Chunk-Welt (Freie Welt) ----------
     readonly Dictionary<int, List<SpawnSlot>> chunkSlots = new Dictionary<int, List<SpawnSlot>>();
     readonly Dictionary<int, GameObject> physChunks = new Dictionary<int, GameObject>();
@@ -189,6 +294,23 @@ public partial class GameBootstrap : MonoBehaviour
             slots.Add(new SpawnSlot { home = new Vector2(l.x, l.y), ring = z - 1, nextTry = Time.time + 1f + (float)rnd.NextDouble() * 4f });
         }
         return slots;
+    }
+
+    /// <summary>
+    /// Die Kollider der Objekte eines Chunks auf einem GameObject, damit TrySpawnPack keine Packs
+    /// in Häuser und Bäume setzt. ServerWorldLoop zerstört es wieder, wenn der Chunk wegfällt.
+    /// </summary>
+    GameObject BuildPhysChunk(int idx)
+    {
+        var go = new GameObject("PhysChunk_" + idx);
+        foreach (int i in chunkObjs[idx])
+            foreach (CityColDef c in world.sprites[world.objS[i]].cols)
+            {
+                var box = go.AddComponent<BoxCollider2D>();
+                box.offset = new Vector2(world.objX[i] + c.x, world.objY[i] + c.y);
+                box.size = new Vector2(c.w, c.h);
+            }
+        return go;
     }
 
     /// <summary>

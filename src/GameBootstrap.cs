@@ -520,6 +520,11 @@ public partial class GameBootstrap : MonoBehaviour {
 		BuildDialogUI(canvas);
 		BuildHealthUI();
 		BuildAdminUI(canvas);
+		BuildLootUI(canvas);
+		// The chest button sits above the interact button and is shown by ChestButtonGuard while
+		// the player stands by a chest.
+		chestBtn = MakePill(hudPanel.transform, "ChestBtn", "Kiste öffnen", new Vector2(0.5f, 0f), new Vector2(380f, 120f), new Vector2(0f, 800f), OpenLoot).gameObject;
+		chestBtn.SetActive(false);
 		BuildRadar();
 		// Network data that came in before the HUD existed is applied only now, after every HUD
 		// part it may touch has been built.
@@ -660,6 +665,7 @@ public partial class GameBootstrap : MonoBehaviour {
 			bagSlots.Add(MakeBagSlot(component3));
 		}
 		UpdateBagCount();
+		BuildInfoUI(invPanel.transform);
 		invPanel.SetActive(false);
 	}
 
