@@ -102,14 +102,15 @@ public class Driver
 
     void Click(string what)
     {
-        foreach (Button b in UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None))
+        foreach (Selectable b in UnityEngine.Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None))
         {
-            if (!b.gameObject.activeInHierarchy || !b.enabled || !b.interactable) continue;
+            if (!b.gameObject.activeInHierarchy || !b.enabled || !b.interactable || !(b is Button || b is Toggle)) continue;
             bool hit = b.gameObject.name == what;
             foreach (Text t in Below<Text>(b.transform)) hit |= t.gameObject.activeInHierarchy && Plain(t.text).Contains(what);
             if (!hit) continue;
             Print("> " + what);
-            b.onClick.Invoke();
+            if (b is Toggle toggle) toggle.isOn = !toggle.isOn;
+            else ((Button)b).onClick.Invoke();
             return;
         }
         Print("! kein Knopf: " + what);
