@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -31,6 +32,8 @@ public sealed class Harness : IDisposable
         typeof(AccountStore).GetField("dir", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Console.SetOut(log);
         Driver.Print = s => Output.AppendLine(s);
+        // The loop runs in fixed steps, so a fixed seed makes every run of a test the same.
+        UnityEngine.Random.InitState(20261213);
         Driver.BuildScene();
         Step(0.1f);
     }
@@ -54,6 +57,17 @@ public sealed class Harness : IDisposable
         for (float t = 0f; t < seconds; t += frame) EngineLoop.Step(frame);
     }
 
+    /// <summary>Lets the game run until the screen shows what is asked for, at most the given seconds.</summary>
+    public bool Until(Func<string, bool> seen, float seconds)
+    {
+        for (float t = 0f; t < seconds; t += 0.2f)
+        {
+            if (seen(Screen())) return true;
+            Step(0.2f);
+        }
+        return seen(Screen());
+    }
+
     public string Screen()
     {
         Output.Clear();
@@ -73,6 +87,42 @@ public sealed class Harness : IDisposable
 
     /// <summary>Walks with the joystick held in one direction.</summary>
     public Harness Walk(float x, float y, float seconds) => Run($"stick {x} {y}", "wait " + seconds, "stick 0 0");
+
+    /// <summary>Steers the joystick towards a point until the feet are within the given distance.</summary>
+    public Harness WalkTo(Vector2 target, float within = 1f)
+    {
+        Vector2 d = target - Game.PlayerFeet;
+        if (d.magnitude <= within) return this;
+        Vector2 n = d.normalized;
+        string x = n.x.ToString(CultureInfo.InvariantCulture), y = n.y.ToString(CultureInfo.InvariantCulture);
+        return Run($"stick {x} {y}", "wait " + ((d.magnitude - within) / 4f).ToString(CultureInfo.InvariantCulture), "stick 0 0");
+    }
+
+    /// <summary>Clicks buttons of the admin panel and closes it again.</summary>
+    public Harness Admin(params string[] buttons)
+    {
+        Run("click AdminButton");
+        foreach (string b in buttons) Run("click " + b);
+        return Run("click Close");
+    }
+
+    public Mob NearestMob()
+    {
+        Mob best = null;
+        foreach (Mob m in UnityEngine.Object.FindObjectsByType<Mob>(FindObjectsSortMode.None))
+            if (best == null || Dist(m) < Dist(best)) best = m;
+        return best;
+    }
+
+    public float Dist(Component c) => Vector2.Distance(Game.PlayerFeet, c.transform.position);
+
+    /// <summary>Walks out of the city to the south until monsters are near.</summary>
+    public Harness GoHunting()
+    {
+        Walk(0, -1, 20f);
+        for (int i = 0; i < 10 && NearestMob() == null; i++) Run("wait 2");
+        return this;
+    }
 
     public void Dispose()
     {
