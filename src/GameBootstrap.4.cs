@@ -247,7 +247,7 @@ public partial class GameBootstrap : MonoBehaviour
         cb.fadeDuration = 0.08f;
         b.colors = cb;
         b.onClick.AddListener(onClick);
-        Stretch(MakeText(bt, label, 44, Color.white).rectTransform);
+        Stretch(MakeText(bt, label, 48, Color.white).rectTransform);
         return bt;
     }
 
