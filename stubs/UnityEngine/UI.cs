@@ -9,8 +9,6 @@ namespace UnityEngine
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha { get; set; } = 1f;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
     }
 
     public static class RectTransformUtility
@@ -52,7 +50,6 @@ namespace UnityEngine.UI
     {
         public Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
-        public Material material { get; set; }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
@@ -122,9 +119,7 @@ namespace UnityEngine.UI
 
     public class LayoutElement : UIBehaviour
     {
-        public float preferredWidth { get; set; } = -1f;
         public float preferredHeight { get; set; } = -1f;
-        public float minHeight { get; set; } = -1f;
     }
 
     public class Shadow : UIBehaviour
