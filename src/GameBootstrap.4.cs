@@ -295,7 +295,10 @@ public partial class GameBootstrap : MonoBehaviour
     // Schlägt den nächsten Mob in Reichweite; Reichweite und Tempo prüft der Server selbst.
     private void AutoAttack()
     {
-        if (isDead || inside || LocalNet == null || Time.time - lastAttack < AttackCooldown) return;
+        if (isDead || inside || LocalNet == null) return;
+        // Angriffstempo aus dem getragenen Gear verkürzt die Pause wie auf dem Server.
+        GetTotals().TryGetValue("Angriffstempo", out float tempo);
+        if (Time.time - lastAttack < AttackCooldown / (1f + tempo / NetPlayer.StartHealth)) return;
         Vector2 feet = PlayerFeet;
         Mob target = null;
         float best = AttackRange;

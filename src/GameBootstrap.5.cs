@@ -129,6 +129,9 @@ public partial class GameBootstrap : MonoBehaviour
 
     IEnumerator AnimateXp()
     {
+        // Erst im nächsten Frame loslegen: so kehrt StartCoroutine nie nach dem Ende zurück und
+        // überschreibt xpAnim = null nicht.
+        yield return null;
         while (Mathf.Abs(xpShown - xpTarget) > 0.001f)
         {
             // The bar moves 1.2 full widths per second, so an empty-to-full run takes about 0.83

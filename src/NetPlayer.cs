@@ -194,7 +194,7 @@ public class NetPlayer : NetworkBehaviour
         while (lvl < 1000000 && xp >= GameBootstrap.XpForNext(lvl)) { xp -= GameBootstrap.XpForNext(lvl); lvl++; rose = true; }
         if (lvl >= 1000000) xp = 0;
         SetLevel(lvl, xp);
-        if (rose) netHp.Value = netMaxHp.Value;
+        if (rose && Alive) netHp.Value = netMaxHp.Value; // Tote bleiben tot
     }
 
     void SetLevel(int lvl, int xp)

@@ -46,4 +46,35 @@ public class CombatTests
         Assert.Contains("Lv. " + h.Me.Level, h.Screen());
         Assert.Contains("Beute: Schleim", h.Log);
     }
+
+    // Job 10: worn Angriffstempo makes the player strike more often in the same time, as the
+    // server counts it. The monsters here cannot die, so the hits never run out of targets.
+    [Fact]
+    public void AttackSpeedFollowsTheGear()
+    {
+        using var h = new Harness().Host();
+        h.Admin("Level auf 100").Run("wait 0.2").Admin("Voll heilen", "Seltenheit", "Seltenheit", "Seltenheit", "Seltenheit", "Eisenschwert").Run("wait 0.5");
+        h.GoHunting().WalkTo(h.NearestMob().transform.position, 1.2f);
+        int bare = Hits(h, 20f);
+        h.Run("click InventoryButton", "drag 0 101", "wait 0.2");
+        Assert.Matches(@"\[UI\] .*Angriffstempo 1\d", h.Screen());
+        h.Run("click Close");
+        int armed = Hits(h, 20f);
+        Assert.True(armed >= bare + 2, bare + " Treffer ohne, " + armed + " mit Schwert");
+    }
+
+    // Each accepted hit shows its damage over the monster.
+    static int Hits(Harness h, float seconds)
+    {
+        var seen = new System.Collections.Generic.HashSet<FloatText>();
+        int hits = 0;
+        for (float t = 0f; t < seconds; t += Harness.Frame)
+        {
+            foreach (Mob m in Object.FindObjectsByType<Mob>(FindObjectsSortMode.None)) m.health = 1e6f;
+            h.Step(Harness.Frame);
+            foreach (FloatText f in Object.FindObjectsByType<FloatText>(FindObjectsSortMode.None))
+                if (seen.Add(f) && Regex.IsMatch(f.GetComponent<TextMesh>().text, @"^\d+!?$")) hits++;
+        }
+        return hits;
+    }
 }

@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -50,5 +51,35 @@ public class DeathTests
         Assert.Equal(0, h.Count<DeathChest>());
         h.Run("click AdminButton");
         Assert.Contains("Eine Kiste ist verschwunden", h.Screen());
+    }
+
+    // Job 14 and 12: XP that reaches a dead player (from a monster he hit, killed by another)
+    // brings no level-up heal: he stays dead until he respawns.
+    [Fact]
+    public void XpLeavesTheDeadDead()
+    {
+        using var h = new Harness().Host();
+        h.Admin("Sofort sterben").Run("wait 0.5");
+        h.Me.ServerAddXp(100);
+        h.Run("wait 0.5");
+        Assert.False(h.Me.Alive);
+        Assert.Contains("DU BIST GESTORBEN", h.Screen());
+    }
+
+    // Job 12: the XP bar's fill follows the XP of a new character, and again after a respawn.
+    [Fact]
+    public void XpBarFillFollowsTheXp()
+    {
+        using var h = new Harness().Host();
+        RectTransform fill = Object.FindObjectsByType<RectTransform>(FindObjectsSortMode.None).Single(r => r.name == "Fill" && r.parent.name == "XpBar");
+        for (int round = 0; round < 2; round++)
+        {
+            h.Admin("+100 XP").Run("wait 2");
+            Match xp = Regex.Match(h.Screen(), @"\[UI\] (\d+) / (\d+) XP");
+            Assert.True(xp.Success);
+            Assert.True(fill.sizeDelta.x > 0f);
+            Assert.Equal(544f * int.Parse(xp.Groups[1].Value) / int.Parse(xp.Groups[2].Value), fill.sizeDelta.x, 1);
+            h.Admin("Sofort sterben").Run("wait 0.5", "click WIEDERBELEBEN", "wait 1");
+        }
     }
 }

@@ -20,12 +20,22 @@ public sealed class Harness : IDisposable
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
 
-    public Harness(string platform = "LinuxPlayer", bool updates = false, string data = null)
+    /// <param name="version">another version.json for the update server (implies updates)</param>
+    public Harness(string platform = "LinuxPlayer", bool updates = false, string data = null, string version = null)
     {
         Data = data ?? Path.Combine(Path.GetTempPath(), "meinspiel-test-" + Guid.NewGuid().ToString("N"));
+        string served = Path.Combine(AppContext.BaseDirectory, "updates");
+        if (version != null)
+        {
+            string copy = Path.Combine(Data, "updates");
+            Directory.CreateDirectory(copy);
+            File.Copy(Path.Combine(served, "MeinSpiel-Windows.zip"), Path.Combine(copy, "MeinSpiel-Windows.zip"));
+            File.WriteAllText(Path.Combine(copy, "version.json"), version);
+            served = copy;
+        }
         Environment.SetEnvironmentVariable("MEINSPIEL_DATA", Data);
         Environment.SetEnvironmentVariable("MEINSPIEL_PLATFORM", platform);
-        Environment.SetEnvironmentVariable("MEINSPIEL_UPDATES", updates ? Path.Combine(AppContext.BaseDirectory, "updates") : null);
+        Environment.SetEnvironmentVariable("MEINSPIEL_UPDATES", updates || version != null ? served : null);
         EngineLoop.Reset();
         NetPlayer.All.Clear();
         // The accounts folder is fixed at first use for the whole process; each game here gets its own.

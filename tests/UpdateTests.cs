@@ -37,4 +37,13 @@ public class UpdateTests
             Assert.DoesNotContain("Neue Version", h.Screen());
         }
     }
+
+    // Job 18: this version is build 1 (build.txt); a server with build 1 offers nothing.
+    [Fact]
+    public void TheSameBuildIsNoUpdate()
+    {
+        using var h = new Harness("WindowsPlayer", version: "{\"protocol\":3,\"androidBuild\":1,\"windowsBuild\":1}");
+        h.Run("wait 0.5");
+        Assert.DoesNotContain("Neue Version", h.Screen());
+    }
 }
