@@ -22,17 +22,7 @@ public static class Program
         new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Enqueue(l); }) { IsBackground = true }.Start();
         Console.CancelKeyPress += (s, e) => { e.Cancel = true; EngineLoop.RequestQuit(); };
         using var term = PosixSignalRegistration.Create(PosixSignal.SIGTERM, c => { c.Cancel = true; EngineLoop.RequestQuit(); });
-        float resume = 0f;
-        EngineLoop.Run(() =>
-        {
-            if (Time.unscaledTime < resume) return;
-            driver.Continue();
-            while (lines.TryDequeue(out string line))
-            {
-                float wait = driver.Execute(line);
-                if (wait > 0f) { resume = Time.unscaledTime + wait; break; }
-            }
-        });
+        EngineLoop.Run(() => driver.BetweenFrames(lines));
         return 0;
     }
 }
@@ -43,12 +33,26 @@ public class Driver
     public GameBootstrap Game { get; private set; }
     public Action<string> Print = Console.WriteLine;
     Action afterWait;
+    float resume;
 
     public void BuildScene()
     {
         var camGo = new GameObject("Main Camera", typeof(Camera));
         camGo.tag = "MainCamera";
         Game = new GameObject("GameBootstrap").AddComponent<GameBootstrap>();
+    }
+
+    /// <summary>Carries out the commands that wait, once the first frame has run (Start has built the
+    /// menu) and the last command's wait is over.</summary>
+    public void BetweenFrames(ConcurrentQueue<string> lines)
+    {
+        if (Time.frameCount == 0 || Time.unscaledTime < resume) return;
+        Continue();
+        while (lines.TryDequeue(out string line))
+        {
+            float wait = Execute(line);
+            if (wait > 0f) { resume = Time.unscaledTime + wait; break; }
+        }
     }
 
     /// <summary>Runs what a command left to do once its wait is over.</summary>
@@ -100,20 +104,46 @@ public class Driver
             foreach (T d in Below<T>(child)) yield return d;
     }
 
+    // A button whose label or name is exactly TEXT goes before one whose label only contains it.
     void Click(string what)
     {
+        Selectable hit = null;
         foreach (Selectable b in UnityEngine.Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None))
         {
             if (!b.gameObject.activeInHierarchy || !b.enabled || !b.interactable || !(b is Button || b is Toggle)) continue;
-            bool hit = b.gameObject.name == what;
-            foreach (Text t in Below<Text>(b.transform)) hit |= t.gameObject.activeInHierarchy && Plain(t.text).Contains(what);
-            if (!hit) continue;
-            Print("> " + what);
-            if (b is Toggle toggle) toggle.isOn = !toggle.isOn;
-            else ((Button)b).onClick.Invoke();
-            return;
+            bool exact = b.gameObject.name == what, part = false;
+            foreach (Text t in Below<Text>(b.transform))
+                if (t.gameObject.activeInHierarchy) { exact |= Plain(t.text) == what; part |= Plain(t.text).Contains(what); }
+            if (!(exact || part) || Covered(b)) continue;
+            if (exact) { hit = b; break; }
+            if (hit == null) hit = b;
         }
-        Print("! kein Knopf: " + what);
+        if (hit == null) { Print("! kein Knopf: " + what); return; }
+        Print("> " + what);
+        if (hit is Toggle toggle) toggle.isOn = !toggle.isOn;
+        else ((Button)hit).onClick.Invoke();
+    }
+
+    // A touch reaches no button that a full-screen Image drawn after it (and not one of its parents) takes.
+    static bool Covered(Selectable b)
+    {
+        Transform root = b.transform;
+        while (root.parent != null) root = root.parent;
+        var drawn = new List<Transform>(Below<Transform>(root));
+        int at = drawn.IndexOf(b.transform);
+        foreach (Image img in UnityEngine.Object.FindObjectsByType<Image>(FindObjectsSortMode.None))
+            if (img.isActiveAndEnabled && img.raycastTarget && FullScreen(img.rectTransform)
+                && drawn.IndexOf(img.transform) > at && !b.transform.IsChildOf(img.transform)) return true;
+        return false;
+    }
+
+    // The rect and each parent's up to the canvas are stretched to their parent.
+    static bool FullScreen(RectTransform rt)
+    {
+        for (Transform t = rt; t != null && t.GetComponent<Canvas>() == null; t = t.parent)
+            if (!(t is RectTransform r) || r.anchorMin != Vector2.zero || r.anchorMax != Vector2.one
+                || r.offsetMin != Vector2.zero || r.offsetMax != Vector2.zero) return false;
+        return true;
     }
 
     void Type(string hint, string text)

@@ -19,7 +19,9 @@ public class DeathTests
         Assert.Matches(@"\[Welt\] 19:5\d bei", screen);
         Assert.DoesNotContain("Kiste öffnen", screen);
         Assert.Empty(h.Me.Account.items);
-        h.Run("click WIEDERBELEBEN", "wait 1");
+        // The death screen covers the HUD's buttons.
+        h.Run("click AdminButton", "click WIEDERBELEBEN", "wait 1");
+        Assert.Contains("! kein Knopf: AdminButton", h.Output.ToString());
         screen = h.Screen();
         Assert.DoesNotContain("DU BIST GESTORBEN", screen);
         Assert.Contains("Lv. 1", screen);

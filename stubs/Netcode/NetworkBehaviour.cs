@@ -20,12 +20,9 @@ namespace Unity.Netcode
 
         public NetworkManager NetworkManager => NetworkObject != null ? NetworkObject.NetworkManager : NetworkManager.Singleton;
         public bool IsServer => NetworkManager != null && NetworkManager.IsServer;
-        public bool IsClient => NetworkManager != null && NetworkManager.IsClient;
-        public bool IsHost => NetworkManager != null && NetworkManager.IsHost;
         public bool IsOwner => NetworkManager != null && OwnerClientId == NetworkManager.LocalClientId;
         public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
         public ulong OwnerClientId => NetworkObject != null ? NetworkObject.OwnerClientId : NetworkManager.ServerClientId;
-        public ulong NetworkObjectId => NetworkObject != null ? NetworkObject.NetworkObjectId : 0;
 
         internal void SetNetworkObject(NetworkObject obj) { networkObject = obj; }
 

@@ -37,7 +37,6 @@ namespace Unity.Netcode
             public bool Approved;
             public bool CreatePlayerObject;
             public string Reason;
-            public bool Pending;
         }
 
         public const ulong ServerClientId = 0;
@@ -51,11 +50,8 @@ namespace Unity.Netcode
         readonly List<GameObject> networkPrefabs = new List<GameObject>();
         readonly List<ulong> connectedClientsIds = new List<ulong>();
         readonly List<NetworkObject> spawnedObjects = new List<NetworkObject>();
-        ulong nextObjectId = 1;
 
         public bool IsServer { get; private set; }
-        public bool IsClient { get; private set; }
-        public bool IsHost => IsServer && IsClient;
         public bool IsListening { get; private set; }
         public ulong LocalClientId { get; private set; }
         public string DisconnectReason { get; private set; } = "";
@@ -78,7 +74,7 @@ namespace Unity.Netcode
         public bool StartHost()
         {
             if (!CanStart("Host")) return false;
-            IsServer = IsClient = IsListening = true;
+            IsServer = IsListening = true;
             connectedClientsIds.Add(ServerClientId);
             // The host's own player does not pass through the approval callback.
             if (NetworkConfig.PlayerPrefab != null)
@@ -100,7 +96,7 @@ namespace Unity.Netcode
         public bool StartClient()
         {
             if (!CanStart("Client")) return false;
-            IsClient = IsListening = true;
+            IsListening = true;
             StartCoroutine(ConnectFails());
             return true;
         }
@@ -131,14 +127,10 @@ namespace Unity.Netcode
             foreach (NetworkObject obj in spawnedObjects.ToArray()) obj.Despawn(true);
             spawnedObjects.Clear();
             connectedClientsIds.Clear();
-            IsServer = IsClient = IsListening = false;
+            IsServer = IsListening = false;
         }
 
-        internal ulong AddSpawned(NetworkObject obj)
-        {
-            spawnedObjects.Add(obj);
-            return nextObjectId++;
-        }
+        internal void AddSpawned(NetworkObject obj) { spawnedObjects.Add(obj); }
 
         internal void RemoveSpawned(NetworkObject obj) { spawnedObjects.Remove(obj); }
     }

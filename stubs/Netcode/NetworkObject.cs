@@ -14,7 +14,6 @@ namespace Unity.Netcode
 
         public bool IsSpawned { get; private set; }
         public ulong OwnerClientId { get; private set; }
-        public ulong NetworkObjectId { get; private set; }
         public NetworkManager NetworkManager => manager != null ? manager : NetworkManager.Singleton;
 
         public void Spawn(bool destroyWithScene = false) { SpawnOwnedBy(NetworkManager.ServerClientId); }
@@ -28,7 +27,7 @@ namespace Unity.Netcode
             if (IsSpawned) throw new InvalidOperationException("Object is already spawned");
             manager = nm;
             OwnerClientId = owner;
-            NetworkObjectId = nm.AddSpawned(this);
+            nm.AddSpawned(this);
             IsSpawned = true;
             behaviours = GetComponents<NetworkBehaviour>();
             foreach (NetworkBehaviour b in behaviours) b.SetNetworkObject(this);

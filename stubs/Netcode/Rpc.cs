@@ -3,35 +3,28 @@
 // the host's own client, and the sender is always client 0. Not Unity's code; written for this
 // project's callers.
 using System;
-using System.Collections.Generic;
 
 namespace Unity.Netcode
 {
-    public enum SendTo { Owner, NotOwner, Server, NotServer, Me, NotMe, Everyone, ClientsAndHost, SpecifiedInParams }
+    public enum SendTo { Owner, Server = 2, ClientsAndHost = 7, SpecifiedInParams }
 
-    public enum RpcTargetUse { Temp, Persistent }
+    public enum RpcTargetUse { Temp }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class RpcAttribute : Attribute
     {
-        public RpcAttribute(SendTo target) { Target = target; }
-        public SendTo Target { get; }
+        public RpcAttribute(SendTo target) { }
     }
 
+    // A target names a client; here there is only client 0, so it carries nothing.
     public class BaseRpcTarget
     {
-        internal BaseRpcTarget(params ulong[] clientIds) { ClientIds = clientIds; }
-        public IReadOnlyList<ulong> ClientIds { get; }
+        internal BaseRpcTarget() { }
     }
 
     public static class RpcTarget
     {
-        public static BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new BaseRpcTarget(clientId);
-    }
-
-    public struct RpcSendParams
-    {
-        public BaseRpcTarget Target;
+        public static BaseRpcTarget Single(ulong clientId, RpcTargetUse use) => new BaseRpcTarget();
     }
 
     public struct RpcReceiveParams
@@ -41,9 +34,8 @@ namespace Unity.Netcode
 
     public struct RpcParams
     {
-        public RpcSendParams Send;
         public RpcReceiveParams Receive;
 
-        public static implicit operator RpcParams(BaseRpcTarget target) => new RpcParams { Send = new RpcSendParams { Target = target } };
+        public static implicit operator RpcParams(BaseRpcTarget target) => default;
     }
 }

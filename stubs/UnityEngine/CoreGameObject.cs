@@ -94,25 +94,5 @@ namespace UnityEngine
             foreach (Component c in comps) if (c is T t && !c.destroyed) found.Add(t);
             return found.ToArray();
         }
-
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default;
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false)
-        {
-            var found = new List<T>();
-            Collect(this, includeInactive, found);
-            return found.ToArray();
-        }
-
-        static void Collect<T>(GameObject go, bool includeInactive, List<T> found)
-        {
-            if (!includeInactive && !go.activeInHierarchy) return;
-            foreach (Component c in go.comps) if (c is T t && !c.destroyed) found.Add(t);
-            foreach (Transform child in go.transform.children) Collect(child.gameObject, includeInactive, found);
-        }
     }
 }

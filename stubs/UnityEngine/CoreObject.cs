@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum FindObjectsSortMode { None = 0, InstanceID = 1 }
+    public enum FindObjectsSortMode { None = 0 }
 
     public class Object
     {

@@ -24,7 +24,6 @@ namespace UnityEngine
         static readonly string[] names = { "Awake", "OnEnable", "Start", "Update", "LateUpdate", "OnDisable", "OnDestroy", "OnApplicationQuit" };
         static readonly Dictionary<Type, MethodInfo[]> messages = new Dictionary<Type, MethodInfo[]>();
 
-        public static bool QuitRequested => quitRequested;
         public static void RequestQuit() { quitRequested = true; }
 
         // One frame: Start (pending), Update, physics, coroutines, LateUpdate, then the destroyed objects go.

@@ -43,8 +43,6 @@ namespace UnityEngine
             return JsonSerializer.Deserialize(json, type, compact);
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";

@@ -76,7 +76,6 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { this.center = center; ext = size * 0.5f; }
 
         public Vector3 size => ext * 2f;
-        public Vector3 extents => ext;
         public Vector3 min => center - ext;
         public Vector3 max => center + ext;
 

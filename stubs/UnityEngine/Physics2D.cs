@@ -5,8 +5,8 @@ using System;
 
 namespace UnityEngine
 {
-    public enum RigidbodyInterpolation2D { None, Interpolate, Extrapolate }
-    public enum CollisionDetectionMode2D { Discrete, Continuous }
+    public enum RigidbodyInterpolation2D { Interpolate = 1 }
+    public enum CollisionDetectionMode2D { Continuous = 1 }
 
     public class Rigidbody2D : Component
     {

@@ -5,9 +5,9 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureWrapMode { Repeat, Clamp }
     public enum SpriteMeshType { FullRect, Tight }
 
     public class Texture2D : Object
@@ -27,25 +27,11 @@ namespace UnityEngine
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
         public TextureWrapMode wrapMode { get; set; } = TextureWrapMode.Repeat;
 
-        int Index(int x, int y)
-        {
-            if (wrapMode == TextureWrapMode.Clamp)
-            {
-                x = Mathf.Clamp(x, 0, width - 1); y = Mathf.Clamp(y, 0, height - 1);
-            }
-            else
-            {
-                x = ((x % width) + width) % width; y = ((y % height) + height) % height;
-            }
-            return y * width + x;
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= width || y >= height) return;
             pixels[y * width + x] = color;
         }
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         public void Apply() { }
 
         // Stand-in only (used by Resources.Load<Texture2D>): a texture of the PNG's size, pixels clear; null if missing.
@@ -109,7 +95,6 @@ namespace UnityEngine
     public class Font : Object
     {
         public Font() { material = new Material("Font Material"); }
-        public Font(string name) : this() { this.name = name; }
         public Material material { get; set; }
     }
 }

@@ -4,9 +4,9 @@ using System;
 
 namespace UnityEngine
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum TextAnchor { UpperLeft, UpperCenter, MiddleLeft = 3, MiddleCenter, MiddleRight, LowerCenter = 7, LowerRight }
+    public enum TextAlignment { Left, Center }
+    public enum SpriteDrawMode { Simple, Sliced }
 
     // AddComponent adds the named components first when the GameObject lacks them.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]

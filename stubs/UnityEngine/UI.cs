@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class CanvasGroup : Behaviour
     {
@@ -34,7 +34,7 @@ namespace UnityEngine.UI
 
     public class CanvasScaler : UIBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ScaleWithScreenSize = 1 }
 
         public ScaleMode uiScaleMode { get; set; }
         public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
@@ -59,7 +59,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Sliced = 1 }
 
         public Sprite sprite { get; set; }
         public Type type { get; set; }
@@ -101,7 +101,7 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
+        public enum Constraint { FixedColumnCount = 1 }
 
         public Vector2 cellSize { get; set; } = new Vector2(100f, 100f);
         public Vector2 spacing { get; set; }
@@ -111,9 +111,8 @@ namespace UnityEngine.UI
 
     public class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { PreferredSize = 2 }
 
-        public FitMode horizontalFit { get; set; }
         public FitMode verticalFit { get; set; }
     }
 

@@ -9,12 +9,8 @@ namespace UnityEngine.UI
 {
     public struct ColorBlock
     {
-        public Color normalColor { get; set; }
         public Color highlightedColor { get; set; }
         public Color pressedColor { get; set; }
-        public Color selectedColor { get; set; }
-        public Color disabledColor { get; set; }
-        public float colorMultiplier { get; set; }
         public float fadeDuration { get; set; }
 
         public static ColorBlock defaultColorBlock
@@ -23,12 +19,8 @@ namespace UnityEngine.UI
             {
                 return new ColorBlock
                 {
-                    normalColor = Color.white,
                     highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
                     pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
-                    selectedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
-                    disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
-                    colorMultiplier = 1f,
                     fadeDuration = 0.1f,
                 };
             }
@@ -37,7 +29,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
+        public enum Transition { None, ColorTint }
 
         public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
@@ -45,21 +37,16 @@ namespace UnityEngine.UI
         public Transition transition { get; set; } = Transition.ColorTint;
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
 
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && interactable) onClick.Invoke();
-        }
     }
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
+        public enum ContentType { Password = 7 }
 
         public class OnChangeEvent : UnityEvent<string> { }
 
@@ -99,7 +86,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
 
@@ -122,11 +109,6 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnPointerClick(PointerEventData eventData)
-        {
-            if (IsActive() && interactable) isOn = !isOn;
-        }
-
         // Without drawing, "shown" is the graphic being enabled.
         void Show()
         {
@@ -136,7 +118,7 @@ namespace UnityEngine.UI
 
     public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
     {
-        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum MovementType { Elastic = 1, Clamped }
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
